@@ -254,6 +254,7 @@ namespace libCUrlSharp.Wrapper.EasyInterface
             ContentText = null;
             TotalBytes = 0;
             DownloadedBytes = 0;
+            downloadSize = 0;
             if (HeaderDict != null)
                 HeaderDict.Clear();
             else
@@ -328,8 +329,11 @@ namespace libCUrlSharp.Wrapper.EasyInterface
             // HeaderDict.
             EnsureOpSucceed(NativeMethods.curl_easy_setopt(m_easyHandle, Enums.CURLoption.CURLOPT_NOBODY, 1));
             EnsureOpSucceed(NativeMethods.curl_easy_setopt(m_easyHandle, Enums.CURLoption.CURLOPT_URL, strUrl));
-            EnsureOpSucceed(NativeMethods.curl_easy_perform(m_easyHandle));
+            // The header callback aborts on an error status, so the status is checked before the
+            // libcurl result.
+            Enums.CURLcode code = NativeMethods.curl_easy_perform(m_easyHandle);
             EnsureHttpStatus(StatusCode);
+            EnsureOpSucceed(code);
         }
 
         /// <summary>
@@ -425,10 +429,12 @@ namespace libCUrlSharp.Wrapper.EasyInterface
 
             //line is "VERSION STATUSCODE REASON_PHRASE\r\n", means if _hearderline==0 we have the http status and the response version
             string _data = Encoding.UTF8.GetString(_buffer);
-            if (_hearderline++ == 0)
+            if (_hearderline++ == 0 || _data.StartsWith("HTTP/"))
             {
-                // The first header line is the status line, e.g. "HTTP/1.1 404 Not Found\r\n"
-                // splits into "HTTP/1.1", "404", ... and gives 404.
+                // Each response (after a redirect or a proxy's CONNECT answer too) starts with its
+                // status line, e.g. "HTTP/1.1 404 Not Found\r\n" splits into "HTTP/1.1", "404",
+                // ... and gives 404; the headers of an earlier response are dropped.
+                HeaderDict.Clear();
                 StatusCode = int.Parse(_data.Split(' ')[1]);
             }
             else //line is "header:value\r\n"
