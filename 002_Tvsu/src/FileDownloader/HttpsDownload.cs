@@ -1,18 +1,12 @@
 using System;
 using System.Net;
-using Tvt.Observer;
 using System.Collections.Generic;
-using Tvt.Util;
 using Tvt.Util.Log;
-using Tvt.PolicyBrowser;
 
 using Tvt.ConnectionSettings;
 
 using Tvt.FileDownloader;
-using Tvt.FileDownloader.Manager;
-using Tvt.FileDownloader.Repository;
 
-using Tvsu.Environment;
 
 
 
@@ -316,6 +310,7 @@ namespace Tvsu.FileDownloader
 				httpsFiledownloader.Logger			 = logger.Logger;
 
 				httpsFiledownloader.ConnectionSettingsHandler = new Tvsu.ConnectionSettings.ConnectionSettings();
+				httpsFiledownloader.Proxy = GetProxy(connectionBean);
 
 				try {
 					httpsFiledownloader.Certificates = em.Domains;
@@ -350,7 +345,7 @@ namespace Tvsu.FileDownloader
 				
 			}
 			catch(Exception he){
-			    fileInfo.DlStatus = FileDownloadStatus.Failed;
+			    fileInfo.DlStatus = he is RetryDownloadException ? FileDownloadStatus.NeedRetryAgain : FileDownloadStatus.Failed;
                 if (he is ConnectException) {
 					throw new ConnectException(he.Message);
 				}
@@ -407,6 +402,7 @@ namespace Tvsu.FileDownloader
 				httpsFiledownloader.Logger			 = logger.Logger;
 
 				httpsFiledownloader.ConnectionSettingsHandler = new Tvsu.ConnectionSettings.ConnectionSettings();
+				httpsFiledownloader.Proxy = GetProxy(connectionBean);
 
 				try {
 					httpsFiledownloader.Certificates = em.Domains;
@@ -455,7 +451,7 @@ namespace Tvsu.FileDownloader
 				
 			}
 			catch(Exception he){
-			    fileInfo.DlStatus = FileDownloadStatus.Failed;
+			    fileInfo.DlStatus = he is RetryDownloadException ? FileDownloadStatus.NeedRetryAgain : FileDownloadStatus.Failed;
                 if (he is ConnectException) {
 					throw new ConnectException(he.Message);
 				}

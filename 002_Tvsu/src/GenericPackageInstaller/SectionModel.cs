@@ -1,10 +1,6 @@
 using System;
-using Tvt.XmlPackageProcessor;
 using Tvt.Util;
 using Tvsu.Egather;
-using Tvsu.Gur;
-using Tvt.Util.Log;
-using Tvsu.Engine;
 
 namespace Tvsu.GenericPackageInstaller{
 	/// <summary>

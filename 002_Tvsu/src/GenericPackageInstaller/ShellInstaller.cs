@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using Tvsu.Beans;
-using Tvt.XmlPackageProcessor;
 using Tvt.Util;
 using Tvsu.Environment;
-using Tvsu.Gur;
 using Tvt.Util.Log;
 using Evritra.CertificateValidation;
 
