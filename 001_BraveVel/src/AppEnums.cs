@@ -22,6 +22,16 @@ namespace BraveVel
         Yellow
     }
 
+    /// <summary>
+    /// Themes the -theme option names.
+    /// </summary>
+    public enum ThemeType
+    {
+        Light,
+        Dark,
+        HighContrast
+    }
+
     public enum SearchState
     {
         Nomarl,

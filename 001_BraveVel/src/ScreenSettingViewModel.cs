@@ -1,5 +1,4 @@
-using AudioUtil;
-using Microsoft.WindowsAPICodePack.Dialogs;
+using static BraveVel.Utilities.AudioUtil;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -1,4 +1,4 @@
-using DisplayUtil;
+using BraveVel.Utilities;
 using System.Windows.Media.Imaging;
 
 namespace BraveVel

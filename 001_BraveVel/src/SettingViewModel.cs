@@ -7,13 +7,9 @@ using Microsoft.VisualBasic.FileIO;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Shell;
 using BraveVel.Properties;
-using BraveVel.Recording;
 using Newtonsoft.Json.Linq;
-using BraveVel.Translate;
-using BraveVel.Utils;
 using BraveVel.Resource;
 using BraveVel.Views;
-using Utils = Evritra.Voice.Addin.Utilities.Utils;
 using Process = System.Diagnostics.Process;
 using Evritra.Voice.Addin.Utilities;
 

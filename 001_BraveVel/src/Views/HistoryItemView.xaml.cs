@@ -2,7 +2,6 @@ using System;
 
 namespace BraveVel.Views
 {
-    using EventArguments;
     using ScreenRecorderLib;
     using System.IO;
     using System.Windows;

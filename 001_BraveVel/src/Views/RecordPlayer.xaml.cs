@@ -207,7 +207,7 @@ namespace BraveVel.Views
         /// <summary>
         /// Maps the transcription status of an entry onto the panel flags (progress bar, create
         /// button, subtitle list, operations, notifications). isLoad suppresses the network error
-        /// dialog. Statuses not listed here, such as ReadyForTranscribe, leave the flags unchanged.
+        /// dialog. Statuses not listed here, such as NoTranscription, leave the flags unchanged.
         /// </summary>
         private void RefreshSubTitleUI(HistoryProperty item, bool isLoad)
         {
@@ -585,7 +585,7 @@ namespace BraveVel.Views
                     DataModel.IsTransNotificationVisible = false;
                     DataModel.IsNetworkError = false;
                 }
-                else if(item.TranscriptionItem.Status == TranscribeStatus.ReadyForTranscribe)
+                else if(item.TranscriptionItem.Status == TranscribeStatus.NoTranscription)
                 {
                     DataModel.hasProgressBar = false;
                     DataModel.createSubTitle = true;

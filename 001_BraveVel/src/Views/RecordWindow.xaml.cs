@@ -1,6 +1,5 @@
 using Evritra.Voice.Addin.Utilities;
 using BraveVel.Resource;
-using BraveVel.ViewModels;
 using System;
 using System.Windows;
 using System.Runtime.InteropServices;
