@@ -117,7 +117,7 @@ namespace BraveVel
                 }
 
                 // TranscribeFailed re-enters the upload stage.
-                if (!((mHistoryItem.TranscriptionItem.Status >= TranscribeStatus.UploadingAudio) &&
+                if (!((mHistoryItem.TranscriptionItem.Status >= TranscribeStatus.GetAudioFinished) &&
                     (mHistoryItem.TranscriptionItem.Status < TranscribeStatus.UploadFinished) ||
                     (mHistoryItem.TranscriptionItem.Status == TranscribeStatus.TranscribeFailed)))
                 {
