@@ -102,7 +102,7 @@ namespace BraveVel
                 Name = rp.Title,
                 VideoPath = rp.ResultPath,
                 Duration = rp.Duration,
-                MarkList = rp.RecordingMarkList,
+                MarkList = new List<RecordingMark>(rp.RecordingMarkList),
                 HasAudio = isAudioAvailable,
                 HasTranscription = false,
                 HasTranslation = false,

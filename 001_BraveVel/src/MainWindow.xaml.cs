@@ -570,6 +570,11 @@ namespace BraveVel
         {
         }
 
+        private void SettingBtn_Click(object sender, RoutedEventArgs e)
+        {
+            new AIRecordSettingWindow { Owner = this }.ShowDialog();
+        }
+
         private void MinBtn_Click(object sender, RoutedEventArgs e)
         {
             WindowState = System.Windows.WindowState.Minimized;

@@ -151,6 +151,14 @@ namespace BraveVel
             }
         }
 
+        /// <summary>
+        /// Marks the recording in progress at its current recorded time.
+        /// </summary>
+        public void AddMark(string message)
+        {
+            mRecordProperty.AddMark(message);
+        }
+
         public static void SetExcludeWindow(IntPtr hwnd)
         {
             RecorderLibWrapper.SetExcludeWindow(hwnd);

@@ -17,15 +17,20 @@ namespace BraveVel.Tests
         /// <summary>
         /// A recording as RecordingManager finishes it: prepared, its file written, added to history.
         /// </summary>
+        /// <summary>
+        /// RecordingManager reuses one RecordingProperty for every recording.
+        /// </summary>
+        static readonly RecordingProperty Recorder = new RecordingProperty();
+
         static HistoryProperty Record(HistoryManager manager, string title)
         {
             // recordings started in the same second share a folder, so each test's gets its own second
             Thread.Sleep(1000 - DateTime.Now.Millisecond);
-            var rp = new RecordingProperty();
+            var rp = Recorder;
             rp.PrepareRecording(title);
             rp.Microphone.IsEnabled = true;
             rp.Duration = TimeSpan.FromSeconds(42);
-            rp.AddMark("first point");
+            rp.AddMark("mark of " + title);
             File.WriteAllText(rp.ResultPath, "video");
             manager.AddHistory(rp);
             return manager.HistoryList[0];
@@ -51,7 +56,11 @@ namespace BraveVel.Tests
             Assert.Equal(item.VideoPath, loaded.VideoPath);
             Assert.True(File.Exists(loaded.VideoPath));
             Assert.Equal(TimeSpan.FromSeconds(42), loaded.Duration);
-            Assert.Equal("first point", loaded.MarkList.Single().Message);
+            Assert.Equal("mark of " + title, loaded.MarkList.Single().Message);
+
+            // the next recording starts from a cleared property; the entry keeps its marks
+            Record(manager, "next " + title);
+            Assert.Equal("mark of " + title, item.MarkList.Single().Message);
         }
 
         [Fact]

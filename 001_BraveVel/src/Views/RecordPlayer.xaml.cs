@@ -63,6 +63,7 @@ namespace BraveVel.Views
             // RecordPlayer reachable for the lifetime of the process.
             EShowTranslateDialogEvent += RecordPlayer_EShowTranslateDialogEvent;
             EShowSubTitleDialogEvent += RecordPlayer_EShowSubTitleDialogEvent;
+            MainWindow.ETitleChangedConfirmed += ConfirmTitle;
 
             this.DataContext = DataModel;
         }
@@ -1177,6 +1178,7 @@ namespace BraveVel.Views
             // This cast throws if the source is not a TextWithBlockCover, so the null checks below
             // never catch a different type.
             TextWithBlockCover tb = (TextWithBlockCover)e.OriginalSource;
+            Helper.Instance.SetHistoryEditItemNewTitle(tb.TitleContent);
 
             //Must focus
             if (!DataModel.isTextChanged && tb != null && tb.IsKeyboardFocusWithin)
@@ -1208,9 +1210,23 @@ namespace BraveVel.Views
 
         private void Title_LostFocus(object sender, RoutedEventArgs e)
         {
+            ConfirmTitle();
             Keyboard.ClearFocus();
             DataModel.IsNotificationVisible = false;
             DataModel.isTextChanged = false;
+        }
+
+        /// <summary>
+        /// A confirmed title that passes Helper's checks renames the entry and its files.
+        /// </summary>
+        private void ConfirmTitle()
+        {
+            string title;
+            if (selectedHistoryItem != null && Helper.Instance.GetHistoryEditItemTitle(out title))
+            {
+                HistoryManager.Instance.RenameHistory(selectedHistoryItem, title);
+                Helper.Instance.SetHistoryEditItemTitle(title, DataModel.VideoPath.Length);
+            }
         }
 
         private void Title_KeyUp(object sender, KeyEventArgs e)

@@ -403,8 +403,7 @@ namespace BraveVel.Views
                 DataModel.markList.Add(MarkText.LabelText);
             }
 
-            RecordingProperty rp = new RecordingProperty();
-            rp.AddMark(MarkText.Text);
+            RecordingManager.Instance.AddMark(MarkText.Text);
 
             DataModel.isMarkVisible = false;
             MarkText.Clear();
