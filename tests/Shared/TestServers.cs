@@ -58,6 +58,16 @@ namespace Tests.Shared
             Write(ctx, Encoding.UTF8.GetBytes(body), status);
         }
 
+        /// <summary>
+        /// 16 MiB in 16 KiB blocks, 5 ms apart, for a transfer that is still running when cancelled.
+        /// </summary>
+        public static void WriteSlowly(HttpListenerContext ctx)
+        {
+            ctx.Response.ContentLength64 = 1 << 24;
+            var chunk = new byte[16384];
+            for (int i = 0; i < 1024; i++) { ctx.Response.OutputStream.Write(chunk, 0, chunk.Length); Thread.Sleep(5); }
+        }
+
         public void Dispose()
         {
             mListener.Close();

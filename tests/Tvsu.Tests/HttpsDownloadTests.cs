@@ -35,11 +35,7 @@ namespace Tvsu.Tests
             else if (path == "/file" || path == "/flaky")
                 TestHttpServer.Write(ctx, Payload);
             else if (path == "/slow")
-            {
-                ctx.Response.ContentLength64 = 1 << 24;
-                var chunk = new byte[16384];
-                for (int i = 0; i < 1024; i++) { ctx.Response.OutputStream.Write(chunk, 0, chunk.Length); Thread.Sleep(5); }
-            }
+                TestHttpServer.WriteSlowly(ctx);
             else
                 TestHttpServer.Write(ctx, "missing", 404);
         }

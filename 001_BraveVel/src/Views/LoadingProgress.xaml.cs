@@ -13,6 +13,8 @@ namespace BraveVel.Views
         public LoadingProgress()
         {
             InitializeComponent();
+            // The storyboard is begun without a containing element, so it names its target here.
+            Storyboard.SetTarget((Storyboard)Resources["LoadingSB"], LoadingCanvas);
         }
 
         /// <summary>
