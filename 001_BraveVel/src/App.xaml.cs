@@ -18,19 +18,11 @@ namespace BraveVel
         private static readonly string TAG = "App";
         private const int WM_COPYDATA = 0x004A;
 
-        [StructLayout(LayoutKind.Sequential)]
-        private struct COPYDATASTRUCT
-        {
-            public IntPtr dwData;
-            public int cbData;
-            public IntPtr lpData;
-        }
-
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         private static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
 
         [DllImport("user32.dll")]
-        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, ref COPYDATASTRUCT lParam);
+        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, ref NativeHelper.COPYDATASTRUCT lParam);
 
         protected override void OnStartup(StartupEventArgs e)
         {
@@ -89,7 +81,7 @@ namespace BraveVel
 
         private static void SendArgs(IntPtr hwnd, string text)
         {
-            COPYDATASTRUCT data = new COPYDATASTRUCT
+            NativeHelper.COPYDATASTRUCT data = new NativeHelper.COPYDATASTRUCT
             {
                 cbData = (text.Length + 1) * 2,
                 lpData = Marshal.StringToHGlobalUni(text)

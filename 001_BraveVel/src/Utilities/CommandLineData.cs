@@ -14,8 +14,11 @@ namespace Evritra.Voice.Addin.Utilities
 
     public static class NativeHelper
     {
+        /// <summary>
+        /// what a WM_COPYDATA message's lParam points at
+        /// </summary>
         [StructLayout(LayoutKind.Sequential)]
-        private struct COPYDATASTRUCT
+        internal struct COPYDATASTRUCT
         {
             public IntPtr dwData;
             public int cbData;

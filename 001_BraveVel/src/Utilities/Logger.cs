@@ -12,10 +12,10 @@ namespace BraveVel
     {
         private static readonly object mLocker = new object();
 
-        public static string LogPath
-        {
-            get { return Path.Combine(FileUtil.GetTmpFolder(), "BraveVel.log"); }
-        }
+        /// <summary>
+        /// The temp folder is fixed for the run, so the path is found (and the folder made) once.
+        /// </summary>
+        public static readonly string LogPath = Path.Combine(FileUtil.GetTmpFolder(), "BraveVel.log");
 
         public static void Debug(string tag, string format, params object[] args)
         {
