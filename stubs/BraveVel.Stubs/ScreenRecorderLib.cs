@@ -1,6 +1,6 @@
 // Stand-in for ScreenRecorderLib, the native screen recorder (no served package; Windows' capture APIs are not
 // here). It records nothing: it writes the output file it is given when stopped and raises the status,
-// complete and failed events as the real recorder does. The options are kept as given.
+// complete and failed events as the real recorder does. The options are accepted and not used.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -126,16 +126,13 @@ namespace ScreenRecorderLib
     {
         private string mPath;
 
-        public RecorderOptions Options { get; private set; }
-        public RecorderStatus Status { get; private set; }
-
         public event EventHandler<RecordingCompleteEventArgs> OnRecordingComplete;
         public event EventHandler<RecordingFailedEventArgs> OnRecordingFailed;
         public event EventHandler<RecordingStatusEventArgs> OnStatusChanged;
 
         public static Recorder CreateRecorder(RecorderOptions options)
         {
-            return new Recorder { Options = options };
+            return new Recorder();
         }
 
         /// <summary>
@@ -190,7 +187,6 @@ namespace ScreenRecorderLib
 
         private void SetStatus(RecorderStatus status)
         {
-            Status = status;
             OnStatusChanged?.Invoke(this, new RecordingStatusEventArgs { Status = status });
         }
     }

@@ -66,11 +66,6 @@ namespace Microsoft.Toolkit.Uwp.Notifications
         {
             return Environment.GetCommandLineArgs().Contains("-ToastActivated");
         }
-
-        internal static void Activate(string argument)
-        {
-            OnActivated?.Invoke(new ToastNotificationActivatedEventArgsCompat { Argument = argument });
-        }
     }
 
     public class ToastContentBuilder

@@ -23,10 +23,6 @@ namespace Tvsu.GenericPackageInstaller{
 			PathExpander.PackagePath = update.LocalPath;
 		}
 
-		public int Progress {
-			get { return progress; }
-		}
-
 		public abstract bool InstallUpdate(ref int iReturnCode);
 
 		/// <summary>
