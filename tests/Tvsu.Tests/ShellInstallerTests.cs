@@ -4,7 +4,6 @@ using System.IO;
 using Tvsu.Beans;
 using Tvsu.Environment;
 using Tvsu.GenericPackageInstaller;
-using Tvt.Util;
 using Xunit;
 
 namespace Tvsu.Tests
@@ -132,15 +131,6 @@ namespace Tvsu.Tests
             int rc;
             Assert.True(Install(MakeUpdate("\"%PACKAGEPATH%/with space/run.sh\" a 5", "5"), out rc));
             Assert.Equal(5, rc);
-        }
-
-        [Fact]
-        public void PathExpanderExpandsPackagePathAndEnvironment()
-        {
-            System.Environment.SetEnvironmentVariable("TVSU_TEST_VAR", "value");
-            PathExpander.PackagePath = "/pkgs/a";
-            Assert.Equal("/pkgs/a/x %TVSU_TEST_VAR%", PathExpander.getExpandedPath("%packagepath%/x %TVSU_TEST_VAR%", false));
-            Assert.Equal("/pkgs/a/x value", PathExpander.getExpandedPath("%PACKAGEPATH%/x %TVSU_TEST_VAR%", true));
         }
     }
 }

@@ -6,7 +6,7 @@ namespace BraveVel
 {
     /// <summary>
     /// Writes tagged log lines to BraveVel.log in the temp folder and to the trace listeners. The
-    /// message is a format string when arguments follow it.
+    /// message is a format string when it holds {0}; otherwise the arguments follow it.
     /// </summary>
     public static class Logger
     {
@@ -37,14 +37,8 @@ namespace BraveVel
             string message = format;
             if (args != null && args.Length > 0)
             {
-                try
-                {
-                    message = string.Format(format, args);
-                }
-                catch (FormatException)
-                {
-                    message = format + " " + string.Join(" ", args);
-                }
+                // Calls are written both as (tag, format, values) and as (tag, method, message).
+                message = format.Contains("{0}") ? string.Format(format, args) : format + " " + string.Join(" ", args);
             }
             string line = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1} [{2}] {3}", DateTime.Now, level, tag, message);
             Trace.WriteLine(line);
