@@ -46,6 +46,9 @@ namespace BraveVel
             Helper.Instance.SetScreenShot();
             SystemParameters.StaticPropertyChanged += SystemParameters_StaticPropertyChanged;
             MainWindow window = new MainWindow(args);
+            // The handle, with its title and WM_COPYDATA hook, exists even while auto-recording keeps
+            // the window hidden, so a later launch finds it.
+            new System.Windows.Interop.WindowInteropHelper(window).EnsureHandle();
             window.ShowWindow(false);
         }
 

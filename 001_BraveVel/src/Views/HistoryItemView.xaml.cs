@@ -23,6 +23,12 @@ namespace BraveVel.Views
         public HistoryItemView()
         {
             InitializeComponent();
+            // The view model and the finish handler exist from creation: a recording started at
+            // launch can end while the window, never shown, has not loaded this view.
+            // ERecordFinished is static, so the unsubscribe first keeps this view's handler single.
+            DataModel = new HistoryItemViewModel();
+            ScreenSetting.ERecordFinished -= ScreenSetting_ERecordFinished;
+            ScreenSetting.ERecordFinished += ScreenSetting_ERecordFinished;
             // Removing before adding keeps a single Loaded handler if the constructor runs its
             // subscription again.
             this.Loaded -= HistoryItemView_Loaded;
@@ -32,16 +38,15 @@ namespace BraveVel.Views
         private void HistoryItemView_Loaded(object sender, RoutedEventArgs e)
         {
             // A new view model is built on every Loaded, so the list is rebuilt each time the view
-            // is loaded again.
+            // is loaded again. The shown entry stays selected, such as a recording that ended
+            // before the first load.
+            HistoryProperty selected = DataModel.SelectedMeetingItem;
             DataModel = new HistoryItemViewModel();
             DataContext = DataModel;
 
             DataModel.InitList(HistoryManager.Instance.HistoryList);
+            DataModel.SelectedMeetingItem = selected;
 
-            // ERecordFinished is static, so the unsubscribe first keeps repeated loads from
-            // stacking handlers.
-            ScreenSetting.ERecordFinished -= ScreenSetting_ERecordFinished;
-            ScreenSetting.ERecordFinished += ScreenSetting_ERecordFinished;
             DataModel.UpdateFinished(); 
 
             DataModel.isListPageLoading = false;
