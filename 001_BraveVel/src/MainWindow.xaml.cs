@@ -180,6 +180,7 @@ namespace BraveVel
             HistoryItemViewModel.EHistoryNull += new HistoryItemViewModel.HistoryNull(HistoryItemViewModel_EHistoryNull);
             HistoryItemViewModel.EHistoryItemDelete += HistoryItemDeleteHandler;
             HistoryItemViewModel.EHistoryUpdateFinished += HistoryItemViewModel_EHistoryUpdateFinished;
+            HistoryItemViewModel.EHistorySelectedReload += HistoryItemViewModel_EHistorySelectedReload;
             InitUI();
             this.DataContext = DataModel;
             Helper.Instance.SetWindow(this);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace BraveVel.Tests
@@ -27,14 +28,17 @@ namespace BraveVel.Tests
             int emptied = 0, deleted = 0;
             HistoryItemViewModel.HistorySelectedChange onSelect = item => shown.Add(item.Name);
             HistoryItemViewModel.HistoryNull onNull = () => emptied++;
-            HistoryItemViewModel.HistoryItemDelete onDelete = () => deleted++;
+            var entries = new List<HistoryProperty> { Entry("a"), Entry("b"), Entry("c") };
+            HistoryManager.Instance.HistoryList.AddRange(entries);
+            // the player lets go of an entry's files on this event, so it comes while the entry is still in history
+            HistoryItemViewModel.HistoryItemDelete onDelete = () => Assert.Equal(3 - deleted++, entries.Count(HistoryManager.Instance.HistoryList.Contains));
             HistoryItemViewModel.EHistorySelectedChange += onSelect;
             HistoryItemViewModel.EHistoryNull += onNull;
             HistoryItemViewModel.EHistoryItemDelete += onDelete;
             try
             {
                 var vm = new HistoryItemViewModel();
-                vm.InitList(new List<HistoryProperty> { Entry("a"), Entry("b"), Entry("c") });
+                vm.InitList(entries);
                 vm.NavDetailCommand.Execute(vm.HistoryItemList[1]);
                 Assert.Equal("b", vm.SelectedMeetingItem.Name);
 

@@ -14,12 +14,14 @@ namespace BraveVel
         public delegate void HistoryRecordFail(string errMsg);
         public delegate void HistoryItemDelete();
         public delegate void HistoryUpdateFinished();
+        public delegate void HistorySelectedReload();
 
         public static event HistorySelectedChange EHistorySelectedChange;
         public static event HistoryNull EHistoryNull;
         public static event HistoryRecordFail EHistoryRecordFail;
         public static event HistoryItemDelete EHistoryItemDelete;
         public static event HistoryUpdateFinished EHistoryUpdateFinished;
+        public static event HistorySelectedReload EHistorySelectedReload;
 
         public HistoryItemViewModel()
         {
@@ -98,6 +100,14 @@ namespace BraveVel
             EHistoryUpdateFinished?.Invoke();
         }
 
+        /// <summary>
+        /// The shown entry was renamed, so it is loaded again from its new paths.
+        /// </summary>
+        public static void SelectedReload()
+        {
+            EHistorySelectedReload?.Invoke();
+        }
+
         private void Select(HistoryProperty item)
         {
             if (item == null)
@@ -110,7 +120,8 @@ namespace BraveVel
 
         /// <summary>
         /// Deletes the entry; the one that took its place (or the one before the last) is shown
-        /// next, and an emptied list is told through EHistoryNull.
+        /// next, and an emptied list is told through EHistoryNull. EHistoryItemDelete comes first,
+        /// so the player lets go of the files before they are deleted.
         /// </summary>
         private void Delete(HistoryProperty item)
         {
@@ -119,9 +130,9 @@ namespace BraveVel
                 return;
             }
             int index = HistoryItemList.IndexOf(item);
+            EHistoryItemDelete?.Invoke();
             HistoryManager.Instance.DeleteHistory(item);
             HistoryItemList.Remove(item);
-            EHistoryItemDelete?.Invoke();
             if (HistoryItemList.Count == 0)
             {
                 SelectedMeetingItem = null;

@@ -64,6 +64,9 @@ namespace BraveVel.Views
             EShowTranslateDialogEvent += RecordPlayer_EShowTranslateDialogEvent;
             EShowSubTitleDialogEvent += RecordPlayer_EShowSubTitleDialogEvent;
             MainWindow.ETitleChangedConfirmed += ConfirmTitle;
+            // The media element keeps its file open, so it lets go before an entry's folder is
+            // deleted.
+            HistoryItemViewModel.EHistoryItemDelete += () => mediaElement.Source = null;
 
             this.DataContext = DataModel;
         }
@@ -1217,15 +1220,18 @@ namespace BraveVel.Views
         }
 
         /// <summary>
-        /// A confirmed title that passes Helper's checks renames the entry and its files.
+        /// A confirmed title that passes Helper's checks renames the entry and its files. The
+        /// player lets go of the video first and loads it again from its new path.
         /// </summary>
         private void ConfirmTitle()
         {
             string title;
             if (selectedHistoryItem != null && Helper.Instance.GetHistoryEditItemTitle(out title))
             {
+                mediaElement.Source = null;
                 HistoryManager.Instance.RenameHistory(selectedHistoryItem, title);
                 Helper.Instance.SetHistoryEditItemTitle(title, DataModel.VideoPath.Length);
+                HistoryItemViewModel.SelectedReload();
             }
         }
 
