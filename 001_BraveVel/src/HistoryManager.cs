@@ -512,6 +512,7 @@ namespace BraveVel
                 {
                     // File.Create truncates the file. The body goes after a 32-byte gap, is hashed
                     // from offset 32, and the digest fills the gap. This matches LoadList.
+                    Directory.CreateDirectory(Path.GetDirectoryName(HistoryPath));
                     FileStream stream = File.Create(HistoryPath);
                     stream.Seek(LEN_CHECK, SeekOrigin.Begin);
                     BinaryFormatter serializer = new BinaryFormatter();

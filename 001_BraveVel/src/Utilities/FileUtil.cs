@@ -37,7 +37,6 @@ namespace BraveVel
         public static string GetStorageFolder()
         {
             string root = GetRootFolder();
-            Directory.CreateDirectory(root);
             if (root.EndsWith(Path.DirectorySeparatorChar.ToString()) || root.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
             {
                 return root;
