@@ -52,6 +52,15 @@ namespace libCUrlSharp.Tests
             }
             else if (path == "/slow")
                 TestHttpServer.WriteSlowly(ctx);
+            else if (path == "/utf8")
+            {
+                // "é" as two chunks: its first byte, a pause, then its second byte
+                ctx.Response.ContentLength64 = 2;
+                ctx.Response.OutputStream.Write(new byte[] { 0xC3 }, 0, 1);
+                ctx.Response.OutputStream.Flush();
+                Thread.Sleep(300);
+                ctx.Response.OutputStream.Write(new byte[] { 0xA9 }, 0, 1);
+            }
             else
                 TestHttpServer.Write(ctx, "missing", 404);
         }
@@ -109,6 +118,16 @@ namespace libCUrlSharp.Tests
                 curl.RequestHearders = headers;
                 curl.Download(server.Url + "echo");
                 Assert.Equal("abc", curl.ContentText);
+
+                // no custom headers: the list can be set to null, set again and disposed
+                curl.RequestHearders = null;
+                curl.Download(server.Url + "echo");
+                Assert.Equal("none", curl.ContentText);
+                curl.RequestHearders = null;
+
+                // a character split between two chunks stays whole
+                curl.Download(server.Url + "utf8");
+                Assert.Equal("\u00e9", curl.ContentText);
             }
         }
 

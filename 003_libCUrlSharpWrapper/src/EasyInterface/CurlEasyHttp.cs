@@ -82,8 +82,9 @@ namespace libCUrlSharp.Wrapper.EasyInterface
             set
             {
                 // The replaced list is disposed here, so callers must not use it after assigning a
-                // new one.
-                _requestHeaders.Dispose();
+                // new one; null sends no custom headers.
+                if (_requestHeaders != null)
+                    _requestHeaders.Dispose();
                 _requestHeaders = value;
             }
         }
@@ -164,6 +165,7 @@ namespace libCUrlSharp.Wrapper.EasyInterface
         CurlSlist _requestHeaders = new CurlSlist();
         private downloadedSizeDelegate downloadedDelegate;
         private FileStream m_fileStream;
+        private MemoryStream m_content;
         private long downloadSize;
         #endregion
 
@@ -251,7 +253,9 @@ namespace libCUrlSharp.Wrapper.EasyInterface
             // Resetting the counter makes the first header line of the next response be read as
             // the status line.
             _hearderline = 0;
+            StatusCode = 0;
             ContentText = null;
+            m_content = new MemoryStream();
             TotalBytes = 0;
             DownloadedBytes = 0;
             downloadSize = 0;
@@ -358,6 +362,10 @@ namespace libCUrlSharp.Wrapper.EasyInterface
             }                                                                                            
 
             PInvoke.Enums.CURLcode f = NativeMethods.curl_easy_perform(m_easyHandle);
+            // The body is decoded once it is whole, so a character split between two chunks
+            // stays one character.
+            if (m_content.Length > 0)
+                ContentText = Encoding.UTF8.GetString(m_content.ToArray());
             // The stream is closed before the result is checked so the file is flushed either way
             // and File.Delete below can remove it.
             if (m_fileStream != null)
@@ -395,7 +403,7 @@ namespace libCUrlSharp.Wrapper.EasyInterface
                     m_easyHandle = IntPtr.Zero;
                 }
 
-                if (_requestHeaders.Handle != IntPtr.Zero)
+                if (_requestHeaders != null && _requestHeaders.Handle != IntPtr.Zero)
                 {
                     _requestHeaders.Dispose();
                 }
@@ -470,9 +478,9 @@ namespace libCUrlSharp.Wrapper.EasyInterface
             Marshal.Copy(buffer, buff, 0, size * nitems);
             if (m_fileStream == null)
             {
-                // Without a file the body collects in ContentText; it starts null, and null plus a
-                // string gives that string.
-                ContentText += Encoding.UTF8.GetString(buff);
+                // Without a file the body collects in memory; Download turns it into ContentText,
+                // which stays null when no body came.
+                m_content.Write(buff, 0, size * nitems);
             }
             else//however if we have a file then use it..
             {
