@@ -74,6 +74,10 @@ namespace Tvsu.Tests
             Assert.True(Install(MakeUpdate("%PACKAGEPATH%/install.sh 1", "0x2,0x4", type: ReturnCodeType.FAILURE_RC), out rc));
             Assert.False(Install(MakeUpdate("%PACKAGEPATH%/install.sh 6", "0x2,8", type: ReturnCodeType.FAILURE_RC), out rc));
             Assert.False(Install(MakeUpdate("%PACKAGEPATH%/install.sh 0", "0xZ", type: ReturnCodeType.FAILURE_RC), out rc));
+
+            // a command that cannot be started gives no return code to judge
+            File.WriteAllText(Path.Combine(mDir, "plain.sh"), "exit 0\n");
+            Assert.False(Install(MakeUpdate("%PACKAGEPATH%/plain.sh", "0x2,0x4", type: ReturnCodeType.FAILURE_RC), out rc));
         }
 
         [Fact]

@@ -13,8 +13,8 @@ namespace Tvsu.GenericPackageInstaller{
 	/// </summary>
 	public class ShellInstaller : GenericPackageInstaller {
 		/// <summary>
-		/// int.MinValue marks "never ran"; it is the value compared against the expected codes if
-		/// execution fails early.
+		/// int.MinValue marks "never ran"; an install that fails before a return code is obtained
+		/// returns false without judging it.
 		/// </summary>
 		int output = int.MinValue;
 
@@ -98,6 +98,7 @@ namespace Tvsu.GenericPackageInstaller{
 						{
 							EnvironmentManager.UpdatesSignatureFailed.Add(update.Id);
 						}
+						iReturnCode = 1000;  // use 1000 as the code for signature fail
 						this.logger.Logger.Log(Level.SEVERE, "Package Signature Verification Failed, ID:" + update.Id);
 						return false;
 					}
@@ -131,6 +132,7 @@ namespace Tvsu.GenericPackageInstaller{
 				logger.Logger.Log(Level.WARNING, 
 					string.Format ("An error ocurred trying to install {0} update", update.Title)
 				);
+				return false;
 			} finally {
 				progress = 100;
 			}
