@@ -137,8 +137,10 @@ namespace BraveVel
         /// </summary>
         public void DataInit() {
             // A second call constructs another server on the same pipe name, which the default
-            // one-instance limit refuses with an IOException outside the try.
+            // one-instance limit refuses with an IOException outside the try. The listener is a
+            // background thread, so it does not keep the process alive once the windows close.
             Thread thread = new Thread(PipeRec);
+            thread.IsBackground = true;
             thread.Start();
         }
 
@@ -269,10 +271,9 @@ namespace BraveVel
         public bool IfExistIllegalChar(string checkText)
         {
             bool ret = false;
-            // The set is < > / | : " * ?, and the doubled backslash reaches the regex as the
-            // escape for the pipe. A null checkText throws, which the caller's empty check
-            // prevents.
-            Regex regex = new Regex("[<>/\\|:\"*?]");
+            // The set is < > / \ | : " * ?. A null checkText throws, which the caller's empty
+            // check prevents.
+            Regex regex = new Regex("[<>/\\\\|:\"*?]");
 
             if (regex.IsMatch(checkText))
             {

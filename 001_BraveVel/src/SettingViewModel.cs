@@ -197,20 +197,20 @@ namespace BraveVel
                         }
                         try
                         {
-                            // The new root is saved before the move, so the restarted app points
-                            // at the new folder even if the move fails.
-                            FileUtil.SetRootFolder(path);
-                            TranslateSavePath = path;
                             GetSettingWindow().Close();
                             // Windows are closed before moving so the files are not held open
                             // during the move.
                             Application.Current.MainWindow.Close();
                             FileSystem.MoveDirectory(orgPath, path, UIOption.AllDialogs);
+                            // The new root is saved only after the move, so a cancelled or failed
+                            // move restarts the app on the old folder, where the files still are.
+                            FileUtil.SetRootFolder(path);
+                            TranslateSavePath = path;
                         }
                         catch (Exception e)
                         {
                             // Any failure, including a cancelled move, is only logged; the restart
-                            // below still runs.
+                            // below still runs, on the root saved before.
                             Logger.Debug("SettingViewModel", e.Message);                           
                         }
                         

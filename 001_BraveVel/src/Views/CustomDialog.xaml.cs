@@ -29,12 +29,11 @@ namespace BraveVel.Views
 
         public bool ShowCustomDialog(out string language)
         {
-            // language is assigned before the dialog opens, so it holds the selection at call
-            // time. The choice made in the dialog is read through GetLanguage afterwards.
-            language = _language;
             // The confirm button sets DialogResult to true, which closes the modal dialog; the
-            // close button sets it to false.
-            return (bool)ShowDialog();
+            // close button sets it to false. language is the choice made in the dialog.
+            bool result = (bool)ShowDialog();
+            language = _language;
+            return result;
         }
         public string GetLanguageName()
         {

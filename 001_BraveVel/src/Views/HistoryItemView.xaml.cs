@@ -92,10 +92,7 @@ namespace BraveVel.Views
                         string resultMsg = Resource.StringResources.E_DEFAULT;
                         if(null != errMsg)
                         {
-                            // IndexOf("(0x") + 1 skips the parenthesis, and 10 characters cover
-                            // "0x" plus eight hex digits, e.g. "failed (0x80070070)" gives
-                            // "0x80070070".
-                            displayMsg = errMsg.Substring(errMsg.IndexOf("(0x")+1, 10);
+                            displayMsg = ErrorCode(errMsg);
                         }
                        
                         // Any code other than these two falls back to the default message.
@@ -113,11 +110,22 @@ namespace BraveVel.Views
                     }
                     else
                     {
-                        DataModel.RecordFailHandler(errMsg.Substring(errMsg.IndexOf("(0x") + 1, 10));
+                        DataModel.RecordFailHandler(ErrorCode(errMsg));
                         Logger.Debug(TAG, "ScreenSetting_ERecordFinished:" + errMsg);
                     }
                 }
             }));
+        }
+
+        /// <summary>
+        /// IndexOf("(0x") + 1 skips the parenthesis, and 10 characters cover "0x" plus eight hex
+        /// digits, e.g. "failed (0x80070070)" gives "0x80070070"; a message without such a code,
+        /// or null, gives "", which shows the default message.
+        /// </summary>
+        private static string ErrorCode(string errMsg)
+        {
+            int start = errMsg == null ? 0 : errMsg.IndexOf("(0x") + 1;
+            return start > 0 && errMsg.Length >= start + 10 ? errMsg.Substring(start, 10) : "";
         }
 
         private void MeetingHistoryListView_PreviewKeyDown(object sender, KeyEventArgs e)

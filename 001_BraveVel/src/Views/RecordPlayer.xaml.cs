@@ -72,9 +72,8 @@ namespace BraveVel.Views
         }
 
         /// <summary>
-        /// Handles the retry or cancel choice from the network error dialog. It branches on the
-        /// status of selectedHistoryItem rather than the item argument, so it acts on whatever
-        /// entry is selected when the user answers.
+        /// Handles the retry or cancel choice from the network error dialog for the entry that
+        /// failed, even if another entry is selected by the time the user answers.
         /// </summary>
         private void NetworkErrorToast_ENetworkErrorEvent(HistoryProperty item, bool retry)
         {
@@ -84,7 +83,7 @@ namespace BraveVel.Views
                 // When a translation fails, the transcription already exists, so the subtitle list
                 // stays visible during the retry. Other failures go back to the transcribe
                 // pipeline.
-                if (selectedHistoryItem.TranscriptionItem.Status == TranscribeStatus.TranslateFailed)
+                if (item.TranscriptionItem.Status == TranscribeStatus.TranslateFailed)
                 {
                     Logger.Debug(TAG, "TranslateFailed,retry");
                     DataModel.hasSubTitle = true;
@@ -93,13 +92,13 @@ namespace BraveVel.Views
                     DataModel.createSubTitle = false;
                     DataModel.IsTransNotificationVisible = true;
                     DataModel.IsNetworkError = false;
-                    HistoryManager.Instance.RetryTranslate(selectedHistoryItem);
+                    HistoryManager.Instance.RetryTranslate(item);
                 }
                 else
                 {
                     Logger.Debug(TAG, "TranscribeFailed,retry");
                     DataModel.IsNetworkError = false;
-                    HistoryManager.Instance.RetryTranscribe(selectedHistoryItem);                 
+                    HistoryManager.Instance.RetryTranscribe(item);                 
                 }
                
             }
@@ -108,7 +107,7 @@ namespace BraveVel.Views
             {
                 // Cancelling a failed translation keeps the existing subtitles usable. Cancelling
                 // a failed transcription goes back to the "create subtitle" state.
-                if (selectedHistoryItem.TranscriptionItem.Status == TranscribeStatus.TranslateFailed)
+                if (item.TranscriptionItem.Status == TranscribeStatus.TranslateFailed)
                 {
                     Logger.Debug(TAG, "TranslateFailed,cancel");
                     DataModel.hasSubTitle = true;
@@ -118,7 +117,7 @@ namespace BraveVel.Views
                     DataModel.IsTransNotificationVisible = false;
                     DataModel.IsNetworkError = false;
                     DataModel.isProgressUnknown = false;
-                    HistoryManager.Instance.CancelTranslate(selectedHistoryItem);
+                    HistoryManager.Instance.CancelTranslate(item);
                 }
                 else
                 {
@@ -129,7 +128,7 @@ namespace BraveVel.Views
                     DataModel.canOperate = false;
                     DataModel.IsTransNotificationVisible = false;
                     DataModel.IsNetworkError = false;
-                    HistoryManager.Instance.CancelTranscribe(selectedHistoryItem);
+                    HistoryManager.Instance.CancelTranscribe(item);
                 }
             }
         }
@@ -799,6 +798,7 @@ namespace BraveVel.Views
                 return;
             }
 
+            isPlaying = false;
             mediaElement.Pause();
             DataModel.isMute = true; ////Icon Mute
             timer.Stop();
@@ -1066,10 +1066,9 @@ namespace BraveVel.Views
                                     DataCollector.Instance.HistoryStartRebuildTranscription(cd.GetLanguageName());
                                 }
                             }
-                            else
+                            else if (StringResources.BtnTranslate == args.YesBtn_Text)
                             {  
-                                // Any cancellation is reported as a translation dialog close,
-                                // including a cancelled subtitle dialog.
+                                // Only a cancelled translation dialog is reported as its close.
                                 DataCollector.Instance.HistoryTranslationDialogClose();
                             }
                         }
@@ -1303,8 +1302,8 @@ namespace BraveVel.Views
                 return;
             }
 
-            // Space opens the list, or commits the item tracked by key and closes it. key stays -1
-            // until Up or Down moves it, and SelectedIndex -1 clears the selection.
+            // Space opens the list, or commits the item tracked by key and closes it. key starts at
+            // the current selection and Up or Down moves it.
             if (e.Key == Key.Space)
             {
                 if (comboBox.IsDropDownOpen)
@@ -1318,14 +1317,14 @@ namespace BraveVel.Views
                     comboBox.IsDropDownOpen = true;
                     e.Handled = true;
                 }
-                key = -1;
+                key = comboBox.SelectedIndex;
             }
 
             if (comboBox.IsDropDownOpen && comboBox.HasItems)
             {
                 if (e.Key == Key.Up)
                 {
-                    // key is clamped between 0 and Count-1. Up from -1 stays at -1.
+                    // key is clamped between 0 and Count-1; with nothing selected Up stays at -1.
                     key = key - 1 < 0 ? key : key - 1;
                     e.Handled = false;
                 }

@@ -33,7 +33,7 @@ namespace BraveVel.Views
         private const string defaultTime = "00:00:00";
 
         [DllImport("user32")]
-        private static extern uint SetWindowLong(IntPtr hwnd, int nIndex, long dwNewLong);
+        private static extern uint SetWindowLong(IntPtr hwnd, int nIndex, uint dwNewLong);
 
         [DllImport("user32")]
         private static extern uint GetWindowLong(IntPtr hwnd, int nIndex);
@@ -44,8 +44,9 @@ namespace BraveVel.Views
 
             // Reads the extended style once, before any click-through change, so
             // SetWindowClickThrough can always rebuild from this baseline instead of stacking
-            // flags.
-            var windowHwnd = new WindowInteropHelper(this).Handle;
+            // flags. The native window is created here, before it is first shown, so the style
+            // and the later click-through calls have a handle.
+            var windowHwnd = new WindowInteropHelper(this).EnsureHandle();
             defaultValue = GetWindowLong(windowHwnd, GWL_EXSTYLE);
 
             m_parent = parent;

@@ -14,7 +14,7 @@ namespace BraveVel.Views
         private readonly string TAG = "TextWithBlockCover";
         private bool isLoaded;
 
-        public event EventHandler TitleTextChanged
+        public event RoutedEventHandler TitleTextChanged
         {
             add { this.AddHandler(TitleTextChangedEvent, value); }
             remove { this.RemoveHandler(TitleTextChangedEvent, value); }
@@ -68,8 +68,8 @@ namespace BraveVel.Views
         public TextWithBlockCover()
         {
             InitializeComponent();
-            // Removing before adding keeps one subscription per instance. The static event holds
-            // this control, so it stays reachable after it is unloaded.
+            // Removing before adding keeps one subscription per instance. Unloaded lets go of the
+            // static event and Loaded takes it again.
             MainWindow.ETitleChangedConfirmed -= MainWindow_ETitleChangedConfirmed;
             MainWindow.ETitleChangedConfirmed += MainWindow_ETitleChangedConfirmed;
             tBlock.DataContext = this;
@@ -165,11 +165,14 @@ namespace BraveVel.Views
         private void TextBlock_Loaded(object sender, RoutedEventArgs e)
         {
             isLoaded = true;
+            MainWindow.ETitleChangedConfirmed -= MainWindow_ETitleChangedConfirmed;
+            MainWindow.ETitleChangedConfirmed += MainWindow_ETitleChangedConfirmed;
         }
 
         private void TextBlock_Unloaded(object sender, RoutedEventArgs e)
         {
             isLoaded = false;
+            MainWindow.ETitleChangedConfirmed -= MainWindow_ETitleChangedConfirmed;
         }
     }
 }
