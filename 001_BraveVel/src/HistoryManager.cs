@@ -138,7 +138,9 @@ namespace BraveVel
             {
                 Logger.Debug(TAG, "RenameHistory:" + item.Name + "->" + name);
                 RenameFiles(item, name);
-                item.Name = name;
+                // The name follows the video file, so a rename that failed on disk keeps the old
+                // name.
+                item.Name = Path.GetFileNameWithoutExtension(item.VideoPath);
                 StoreList();
                 Logger.Debug(TAG, "RenameHistory return");
             }
@@ -454,6 +456,9 @@ namespace BraveVel
                 else
                 {
                     Logger.Debug(TAG, "Video file " + item.Name + " was removed.");
+                    // No job runs yet for an item dropped at load, so it is deleted as idle
+                    // instead of waiting for a job to let go of it.
+                    item.TranscriptionItem.Status = TranscribeStatus.NoTranscription;
                     DeleteTranscription(item);
                     DeleteDirectory(item);
                     mHistoryList.RemoveAt(i);
@@ -467,27 +472,29 @@ namespace BraveVel
             {
                 // Reads the stored 32-byte digest, then hashes the rest of the stream from the
                 // current position.
-                FileStream stream = File.OpenRead(HistoryPath);
-                byte[] checkBuf = new byte[LEN_CHECK];
-                stream.Read(checkBuf, 0, LEN_CHECK);
-                byte[] shaBuf = mSHA256Managed.ComputeHash(stream);
-                if (CompareBytes(shaBuf, checkBuf))
+                using (FileStream stream = File.OpenRead(HistoryPath))
                 {
-                    BinaryFormatter deserializer = new BinaryFormatter();
-                    deserializer.Binder = new HistoryBinder();
-                    // ComputeHash read to the end, so the stream is rewound to just past the
-                    // digest.
-                    stream.Seek(LEN_CHECK, SeekOrigin.Begin);
-                    // "as" yields null for any other root type, and the check below then
-                    // substitutes an empty list.
-                    mHistoryList = deserializer.Deserialize(stream) as List<HistoryProperty>;
-                    CheckListAvailable();
+                    byte[] checkBuf = new byte[LEN_CHECK];
+                    stream.Read(checkBuf, 0, LEN_CHECK);
+                    byte[] shaBuf = mSHA256Managed.ComputeHash(stream);
+                    if (CompareBytes(shaBuf, checkBuf))
+                    {
+                        BinaryFormatter deserializer = new BinaryFormatter();
+                        deserializer.Binder = new HistoryBinder();
+                        // ComputeHash read to the end, so the stream is rewound to just past the
+                        // digest.
+                        stream.Seek(LEN_CHECK, SeekOrigin.Begin);
+                        // "as" yields null for any other root type, and the check below then
+                        // substitutes an empty list.
+                        mHistoryList = deserializer.Deserialize(stream) as List<HistoryProperty>;
+                        CheckListAvailable();
+                    }
+                    else
+                    {
+                        Logger.Error(TAG, "LoadList SHA check error!");
+                    }
+                    stream.Close();
                 }
-                else
-                {
-                    Logger.Error(TAG, "LoadList SHA check error!");
-                }
-                stream.Close();
             }
             catch (Exception e)
             {
@@ -513,15 +520,17 @@ namespace BraveVel
                     // File.Create truncates the file. The body goes after a 32-byte gap, is hashed
                     // from offset 32, and the digest fills the gap. This matches LoadList.
                     Directory.CreateDirectory(Path.GetDirectoryName(HistoryPath));
-                    FileStream stream = File.Create(HistoryPath);
-                    stream.Seek(LEN_CHECK, SeekOrigin.Begin);
-                    BinaryFormatter serializer = new BinaryFormatter();
-                    serializer.Serialize(stream, mHistoryList);
-                    stream.Seek(LEN_CHECK, SeekOrigin.Begin);
-                    byte[] shaBuf = mSHA256Managed.ComputeHash(stream);
-                    stream.Seek(0L, SeekOrigin.Begin);
-                    stream.Write(shaBuf, 0, LEN_CHECK);
-                    stream.Close();
+                    using (FileStream stream = File.Create(HistoryPath))
+                    {
+                        stream.Seek(LEN_CHECK, SeekOrigin.Begin);
+                        BinaryFormatter serializer = new BinaryFormatter();
+                        serializer.Serialize(stream, mHistoryList);
+                        stream.Seek(LEN_CHECK, SeekOrigin.Begin);
+                        byte[] shaBuf = mSHA256Managed.ComputeHash(stream);
+                        stream.Seek(0L, SeekOrigin.Begin);
+                        stream.Write(shaBuf, 0, LEN_CHECK);
+                        stream.Close();
+                    }
                 }
                 catch (Exception e)
                 {

@@ -235,8 +235,9 @@ namespace BraveVel
 
         private void GenerateSubtitleFile(String text, String path)
         {
-            // bg and ed are millisecond strings; for example, "12345" becomes 12.
-            ResText[] arrayText = JsonUtil.ParseString<ResText[]>(text);
+            // bg and ed are millisecond strings; for example, "12345" becomes 12. Empty or
+            // unreadable text gives no lines.
+            ResText[] arrayText = JsonUtil.ParseString<ResText[]>(text) ?? new ResText[0];
             mHistoryItem.TranscriptionItem.Text = new SubTitleText[arrayText.Length];
             for (int i = 0; i < arrayText.Length; i++)
             {
@@ -346,6 +347,11 @@ namespace BraveVel
             catch(Exception e)
             {
                 Logger.Exception(TAG, e);
+                // A partly written mp3 would be taken as whole by the next try.
+                if (File.Exists(outputFile))
+                {
+                    File.Delete(outputFile);
+                }
             }
 
             return false;

@@ -30,6 +30,8 @@ namespace BraveVel
             Logger.Debug(TAG, "Start");
             mRecordingProperty = rp;
             mFinishHandler = handler;
+            // The recorder of the previous recording, which has finished, is released first.
+            mReocrder?.Dispose();
             mReocrder = Recorder.CreateRecorder(GetRecorderOptions(rp));
             mReocrder.OnRecordingComplete += OnRecordingComplete;
             mReocrder.OnRecordingFailed += OnRecordingFailed;
