@@ -4,12 +4,12 @@ namespace BraveVel
     {
         public bool IsEnabled { get; set; }
 
-        private float v;
+        private float volume;
         public float Volume
         {
             get
             {
-                return v;
+                return volume;
             }
 
             // Clamped to 0.0–1.0. For example, 1.5 is stored as 1.0 and -0.2 as 0.0.
@@ -17,15 +17,15 @@ namespace BraveVel
             {
                 if (value > 1.0f)
                 {
-                    v = 1.0f;
+                    volume = 1.0f;
                 }
                 else if (value < 0.0f)
                 {
-                    v = 0.0f;
+                    volume = 0.0f;
                 }
                 else
                 {
-                    v = value;
+                    volume = value;
                 }
             }
         }

@@ -8,15 +8,15 @@ namespace BraveVel
     public class DelegateCommand : System.Windows.Input.ICommand
     {
         public Func<object, bool> _canExecute;
-        private Action<object> _exeCuteAction;
+        private Action<object> _executeAction;
         private bool _canExecuteCache;
-        public DelegateCommand(Action<object> exeCuteAction , Func<object, bool> canExecute)
+        public DelegateCommand(Action<object> executeAction , Func<object, bool> canExecute)
         {
             _canExecute = canExecute;
-            _exeCuteAction = exeCuteAction;
+            _executeAction = executeAction;
         }
 
-        public DelegateCommand(Action<object> exeCuteAction) : this(exeCuteAction, p=>{ return true; })
+        public DelegateCommand(Action<object> executeAction) : this(executeAction, p=>{ return true; })
         { 
 
         }
@@ -42,7 +42,7 @@ namespace BraveVel
 
         public void Execute(object parameter)
         {
-            _exeCuteAction(parameter);
+            _executeAction(parameter);
         }
     }
 }

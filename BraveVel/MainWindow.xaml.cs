@@ -595,16 +595,16 @@ namespace BraveVel
 
         private void Window_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            System.Windows.Point po = e.GetPosition(this.AppTitleBar);
-            System.Windows.Point popo = e.GetPosition(this.AppTopBar);
+            System.Windows.Point titleBarPosition = e.GetPosition(this.AppTitleBar);
+            System.Windows.Point topBarPosition = e.GetPosition(this.AppTopBar);
 
             // With WindowStyle None there is no system caption. Dragging is allowed only while the
             // left button is held inside the title bar or the top bar.
             if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed
-                && ((po.X >= 0 && po.X < AppTitleBar.ActualWidth
-                    && po.Y >= 0 && po.Y < AppTitleBar.ActualHeight)
-                    ||(popo.X >= 0 && popo.X < AppTopBar.ActualWidth
-                    && popo.Y >= 0 && popo.Y < AppTopBar.ActualHeight)))
+                && ((titleBarPosition.X >= 0 && titleBarPosition.X < AppTitleBar.ActualWidth
+                    && titleBarPosition.Y >= 0 && titleBarPosition.Y < AppTitleBar.ActualHeight)
+                    ||(topBarPosition.X >= 0 && topBarPosition.X < AppTopBar.ActualWidth
+                    && topBarPosition.Y >= 0 && topBarPosition.Y < AppTopBar.ActualHeight)))
             {
                 DragMove();
             }

@@ -62,7 +62,7 @@ namespace BraveVel
                 }
                 // Runs before the change notification so Langs and CurrentLang are already updated
                 // when bindings read CurrentArea.
-                UpdataLangsWhenCurrenAreaChange();
+                UpdateLangsWhenCurrentAreaChange();
                 NotifyPropertyChanged("CurrentArea");
             }
         }
@@ -119,7 +119,7 @@ namespace BraveVel
             }
         }
 
-        private void UpdataLangsWhenCurrenAreaChange()
+        private void UpdateLangsWhenCurrentAreaChange()
         {
             // Throws if CurrentArea or its key is null. Areas other than cn, na and eu leave Langs
             // and IsCN unchanged.

@@ -19,7 +19,7 @@ namespace BraveVel
         private TimeSpan mDuration;
         private Stopwatch mTimeCounter;
         private string mTitle;
-        private string mRecordingFoldr;
+        private string mRecordingFolder;
         private string mResultFileName;
         private string mTempFileName;
         private List<RecordingMark> mRecordingMarkList = new List<RecordingMark>();
@@ -55,12 +55,12 @@ namespace BraveVel
             string timeString = mStartTime.ToString("yyyy-MM-dd HH-mm-ss");
 
             // The timestamp is appended with no separator added here.
-            mRecordingFoldr = FileUtil.GetStorageFolder() + timeString;
-            System.IO.Directory.CreateDirectory(mRecordingFoldr);
+            mRecordingFolder = FileUtil.GetStorageFolder() + timeString;
+            System.IO.Directory.CreateDirectory(mRecordingFolder);
 
             // The title becomes the file name as given.
-            mResultFileName = mRecordingFoldr + @"\" + title + ".mp4";
-            mTempFileName = mRecordingFoldr + @"\" + title + ".tmp";
+            mResultFileName = mRecordingFolder + @"\" + title + ".mp4";
+            mTempFileName = mRecordingFolder + @"\" + title + ".tmp";
 
             Logger.Debug(TAG, "PrepareRecording:" + mResultFileName);
 

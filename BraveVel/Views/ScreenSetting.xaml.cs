@@ -37,7 +37,7 @@ namespace BraveVel.Views
 
         private int index;
 
-        private bool isInital;
+        private bool isInitial;
 
         DispatcherTimer fileNameTimer;
         DispatcherTimer intensityTimer;
@@ -49,7 +49,7 @@ namespace BraveVel.Views
         {
             InitializeComponent();
             DataModel = new ScreenSettingViewModel();
-            isInital = true;
+            isInitial = true;
             InitUI();
             DataContext = DataModel;
         }
@@ -71,9 +71,9 @@ namespace BraveVel.Views
             // The first Loaded comes after the constructor, and InitUI has already queued
             // UpdateScreenShot(true). Only later loads, such as re-showing the panel, re-enumerate
             // the monitors.
-            if (isInital)
+            if (isInitial)
             {
-                isInital = false;
+                isInitial = false;
             }
             else//live event
             {

@@ -43,7 +43,7 @@ namespace Tvsu.FileDownloader
 		private WebProxy GetProxy(ConnectionSettingsBean connBean){
 			WebProxy hProxy=null;
 			
-			NetworkCredential hCrednetials=null;
+			NetworkCredential hCredentials=null;
 
 			if(connBean.ConnectionType == CONNECTION_TYPE.DIRECT){
 				
@@ -78,18 +78,18 @@ namespace Tvsu.FileDownloader
 
 							logger.Info("Password set to connect to the proxy server");
 							
-							hCrednetials = connBean.NetworkCredential(connBean.User,connBean.Password);
+							hCredentials = connBean.NetworkCredential(connBean.User,connBean.Password);
 						
 						}else{
 							logger.Info("No password set to connect to the proxy server");
 							
 							// A user with no password is sent with an empty password rather than
 							// being refused.
-							hCrednetials = connBean.NetworkCredential(connBean.User,"");
+							hCredentials = connBean.NetworkCredential(connBean.User,"");
 
 						}
 
-						hProxy.Credentials = hCrednetials;
+						hProxy.Credentials = hCredentials;
 
 					}else{
 					
@@ -319,8 +319,8 @@ namespace Tvsu.FileDownloader
 					if(hUserAgent != null && hUserAgent != string.Empty)
 						httpsFiledownloader.UserAgent = hUserAgent;
 
-				}catch(Exception hMiasma) {
-					logger.Logger.Log(Level.SEVERE, "An error ocurred while getting values from the Environment Manager. The default values will be used for the downloads", hMiasma);
+				}catch(Exception hException) {
+					logger.Logger.Log(Level.SEVERE, "An error ocurred while getting values from the Environment Manager. The default values will be used for the downloads", hException);
 				}
 
 				// A size of zero or less makes the method return without downloading and without
@@ -411,8 +411,8 @@ namespace Tvsu.FileDownloader
 					if(hUserAgent != null && hUserAgent != string.Empty)
 						httpsFiledownloader.UserAgent = hUserAgent;
 
-				}catch(Exception hMiasma) {
-					logger.Logger.Log(Level.SEVERE, "An error ocurred while getting values from the Environment Manager. The default values will be used for the downloads", hMiasma);
+				}catch(Exception hException) {
+					logger.Logger.Log(Level.SEVERE, "An error ocurred while getting values from the Environment Manager. The default values will be used for the downloads", hException);
 				}
 
 				totalSize = httpsFiledownloader.GetFileSize(url);

@@ -252,7 +252,7 @@ namespace libCUrlSharp.Wrapper.EasyInterface
             Cancel = false;
             // Resetting the counter makes the first header line of the next response be read as
             // the status line.
-            _hearderline = 0;
+            _headerline = 0;
             StatusCode = 0;
             ContentText = null;
             m_content = new MemoryStream();
@@ -361,7 +361,7 @@ namespace libCUrlSharp.Wrapper.EasyInterface
                 m_fileStream = new FileStream(strFilepath, FileMode.Create, FileAccess.Write, FileShare.Write);
             }                                                                                            
 
-            PInvoke.Enums.CURLcode f = NativeMethods.curl_easy_perform(m_easyHandle);
+            PInvoke.Enums.CURLcode code = NativeMethods.curl_easy_perform(m_easyHandle);
             // The body is decoded once it is whole, so a character split between two chunks
             // stays one character.
             if (m_content.Length > 0)
@@ -374,7 +374,7 @@ namespace libCUrlSharp.Wrapper.EasyInterface
                 m_fileStream = null;
             }
 
-            if (f != Enums.CURLcode.CURLE_OK)
+            if (code != Enums.CURLcode.CURLE_OK)
             {
                 // Any failed transfer removes the partly written file.
                 if (strFilepath != null)
@@ -383,7 +383,7 @@ namespace libCUrlSharp.Wrapper.EasyInterface
                 // error status arrives here as a write error.
                 if (StatusCode >= 400)
                     throw new CurlHttpException(StatusCode);
-                throw new CurlopExcption(f);
+                throw new CurlopExcption(code);
             }
         }
 
@@ -419,7 +419,7 @@ namespace libCUrlSharp.Wrapper.EasyInterface
 
         #region ~callbacks~
 
-        int _hearderline;
+        int _headerline;
         /// <summary>
         /// Zugriff auf die Headerdaten der Http-Antwort
         /// </summary>
@@ -435,9 +435,9 @@ namespace libCUrlSharp.Wrapper.EasyInterface
             // decoding.
             Marshal.Copy(pBuffer, _buffer, 0, size * nitems);
 
-            //line is "VERSION STATUSCODE REASON_PHRASE\r\n", means if _hearderline==0 we have the http status and the response version
+            //line is "VERSION STATUSCODE REASON_PHRASE\r\n", means if _headerline==0 we have the http status and the response version
             string _data = Encoding.UTF8.GetString(_buffer);
-            if (_hearderline++ == 0 || _data.StartsWith("HTTP/"))
+            if (_headerline++ == 0 || _data.StartsWith("HTTP/"))
             {
                 // Each response (after a redirect or a proxy's CONNECT answer too) starts with its
                 // status line, e.g. "HTTP/1.1 404 Not Found\r\n" splits into "HTTP/1.1", "404",
