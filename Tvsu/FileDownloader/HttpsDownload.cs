@@ -315,9 +315,7 @@ namespace Tvsu.FileDownloader
 				try {
 					httpsFiledownloader.Certificates = em.Domains;
 					
-					string hUserAgent= "DriverUpdate";
-					if(hUserAgent != null && hUserAgent != string.Empty)
-						httpsFiledownloader.UserAgent = hUserAgent;
+					httpsFiledownloader.UserAgent = "DriverUpdate";
 
 				}catch(Exception hException) {
 					logger.Logger.Log(Level.SEVERE, "An error ocurred while getting values from the Environment Manager. The default values will be used for the downloads", hException);
@@ -350,7 +348,7 @@ namespace Tvsu.FileDownloader
 					throw new ConnectException(he.Message);
 				}
 				if (he is DownloadException) {
-					throw (DownloadException) he;
+					throw he;
 				}
 
                 if (he is Tvt.ConnectionSettings.ProxyAuthenticationException || he is ProxyAuthenticationCanceledException)
@@ -407,9 +405,7 @@ namespace Tvsu.FileDownloader
 				try {
 					httpsFiledownloader.Certificates = em.Domains;
 					
-					string hUserAgent= "DriverUpdate";
-					if(hUserAgent != null && hUserAgent != string.Empty)
-						httpsFiledownloader.UserAgent = hUserAgent;
+					httpsFiledownloader.UserAgent = "DriverUpdate";
 
 				}catch(Exception hException) {
 					logger.Logger.Log(Level.SEVERE, "An error ocurred while getting values from the Environment Manager. The default values will be used for the downloads", hException);
@@ -456,7 +452,7 @@ namespace Tvsu.FileDownloader
 					throw new ConnectException(he.Message);
 				}
 				if (he is DownloadException) {
-					throw (DownloadException) he;
+					throw he;
 				}
                 if (he is Tvt.ConnectionSettings.ProxyAuthenticationException || he is ProxyAuthenticationCanceledException)
                 {

@@ -142,11 +142,10 @@ namespace Tvsu.GenericPackageInstaller{
 				if(!StringUtilities.ValidateReturnCode(installCommand.RC)){
 					execOk = false;
 					logger.Logger.Log(Level.INFO, 
-						string.Format ("Error format of return codes")
+						"Error format of return codes"
 					);
 				}else{
-					long[] tmpRCs = new long[]{};
-					tmpRCs = StringUtilities.ExtractDataFromRCString(installCommand.RC);
+					long[] tmpRCs = StringUtilities.ExtractDataFromRCString(installCommand.RC);
 					
 					for(i = 0;i < tmpRCs.Length; i++) {
 						if(tmpRCs[i] == output) {
@@ -155,20 +154,18 @@ namespace Tvsu.GenericPackageInstaller{
 						}
 					}
 					logger.Logger.Log(Level.INFO,
-						string.Format ("Expected return code: " + installCommand.RC + ", Installation return code: "+ output)
+						"Expected return code: " + installCommand.RC + ", Installation return code: "+ output
 					);
 				}
 			} else if (installCommand.ReturnType == ReturnCodeType.FAILURE_RC) {
 				if(!StringUtilities.ValidateRCfailure(installCommand.RCfailure)){
 					execOk = false;
 					logger.Logger.Log(Level.INFO, 
-						string.Format ("Error format of failure return codes")
+						"Error format of failure return codes"
 					);
 				} else {
 					long tmpNum = 0;
-					long [] tmpRCs = new long[]{};
-									
-					tmpRCs = StringUtilities.ExtractDataFromRCFailureString(installCommand.RCfailure);
+					long [] tmpRCs = StringUtilities.ExtractDataFromRCFailureString(installCommand.RCfailure);
 					
 					for(i = 0;i < tmpRCs.Length; i++) {
 						tmpNum = (tmpRCs[i] & output);
@@ -190,7 +187,7 @@ namespace Tvsu.GenericPackageInstaller{
 						}
 					}
 					logger.Logger.Log(Level.INFO,
-						string.Format ("Expected failure return code: " + installCommand.RCfailure + ", Installation return code: "+ output)
+						"Expected failure return code: " + installCommand.RCfailure + ", Installation return code: "+ output
 					);
 				}
 			}
