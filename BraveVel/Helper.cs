@@ -255,7 +255,7 @@ namespace BraveVel
                 return false;
             }
 
-            if (title.Length > 64)
+            if (title.Length > FileUtil.MaxTitleLength)
             {
                 return false;
             }

@@ -253,11 +253,9 @@ namespace BraveVel
                 }
                 else if (arg.Key.Equals("-savePath", StringComparison.OrdinalIgnoreCase))
                 {
-                    string text = "";
                     if (!string.IsNullOrEmpty(arg.Value))
                     {
-                        text = arg.Value;
-                        Logger.Debug(TAG, text);
+                        Logger.Debug(TAG, arg.Value);
                     }
                 }
                 else if (arg.Key.Equals("-foreground", StringComparison.OrdinalIgnoreCase))
@@ -613,7 +611,6 @@ namespace BraveVel
         private void chk_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             isLeftPanelClicked = true;
-            CheckBox chk = sender as CheckBox;
             // The pane follows its own visibility, not the checkbox state, whose binding is
             // one-way from IsShowLeftPane.
             if (LeftPane.Visibility == Visibility.Visible)

@@ -1200,7 +1200,7 @@ namespace BraveVel.Views
                 DataModel.IsNotificationVisible = true;
                 return;
             }
-            else if (tb.TitleContent.Length > 64 && DataModel != null)
+            else if (tb.TitleContent.Length > FileUtil.MaxTitleLength && DataModel != null)
             {
                 DataModel.alertText = StringResources.Notification_MeetingNameCheck_TooLong;
                 DataModel.IsNotificationVisible = true;
