@@ -11,7 +11,7 @@ namespace BraveVel
     public class RecorderLibWrapper
     {
         private static readonly string TAG = "RecorderLibWrapper";
-        private Recorder mReocrder = null;
+        private Recorder mRecorder = null;
         public delegate void FinishHandler(object sender, bool success, string filePath, string error);
         private FinishHandler mFinishHandler;
         private RecordingProperty mRecordingProperty;
@@ -31,39 +31,39 @@ namespace BraveVel
             mRecordingProperty = rp;
             mFinishHandler = handler;
             // The recorder of the previous recording, which has finished, is released first.
-            mReocrder?.Dispose();
-            mReocrder = Recorder.CreateRecorder(GetRecorderOptions(rp));
-            mReocrder.OnRecordingComplete += OnRecordingComplete;
-            mReocrder.OnRecordingFailed += OnRecordingFailed;
-            mReocrder.OnStatusChanged += OnStatusChanged;
-            mReocrder.Record(rp.TempPath);
+            mRecorder?.Dispose();
+            mRecorder = Recorder.CreateRecorder(GetRecorderOptions(rp));
+            mRecorder.OnRecordingComplete += OnRecordingComplete;
+            mRecorder.OnRecordingFailed += OnRecordingFailed;
+            mRecorder.OnStatusChanged += OnStatusChanged;
+            mRecorder.Record(rp.TempPath);
             Logger.Debug(TAG, "Start Return");
         }
 
         public void Pause()
         {
             Logger.Debug(TAG, "Pause");
-            mReocrder?.Pause();
+            mRecorder?.Pause();
             Logger.Debug(TAG, "Pause Return");
         }
 
         public void Resume()
         {
             Logger.Debug(TAG, "Resume");
-            mReocrder?.Resume();
+            mRecorder?.Resume();
             Logger.Debug(TAG, "Resume Return");
         }
 
         public void Stop()
         {
             Logger.Debug(TAG, "Stop");
-            mReocrder?.Stop();
+            mRecorder?.Stop();
             Logger.Debug(TAG, "Stop Return");
         }
 
         public void Dispose()
         {
-            mReocrder?.Dispose();
+            mRecorder?.Dispose();
         }
 
         /// <summary>
