@@ -35,7 +35,7 @@ namespace BraveVel.Views
             {
                 // Every view except the main settings one centres the dialog on the window that
                 // Helper returns.
-                this.Owner = (Window)Helper.Instance.GetWindow();
+                this.Owner = Helper.Instance.GetWindow();
                 this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             }
             else
